@@ -26,12 +26,12 @@ namespace TFTP_Server
 		private AddIn _addInInstance;
 		private CommandBarControl stdCmdBarCtl;
 		private CommandBarPopup myTemporaryCommandBarPopup;
-		private CommandBar myTemporaryCommandBar;
+		private Microsoft.VisualStudio.CommandBars.CommandBar myTemporaryCommandBar;
         private Microsoft.VisualStudio.CommandBars.CommandBars commandbars;
-        private CommandBar FentetorBar;
+        private Microsoft.VisualStudio.CommandBars.CommandBar FentetorBar;
         private CommandBarButton cmdBarBtn;
-        private CommandBar menuCommandBar;
-        private CommandBar toolsCommandBar;
+        private Microsoft.VisualStudio.CommandBars.CommandBar menuCommandBar;
+        private Microsoft.VisualStudio.CommandBars.CommandBar toolsCommandBar;
         private CommandBarControl toolsCommandBarControl;
         private int position;
         private Commands commands;
@@ -43,6 +43,31 @@ namespace TFTP_Server
 		/// <summary>Implements the constructor for the Add-in object. Place your initialization code within this method.</summary>
 		public Connect()
 		{
+		}
+
+		/// <summary>Implements the OnConnection method of the IDTExtensibility2 interface. Receives notification that the Add-in is being loaded.</summary>
+		/// <param term='application'>Root object of the host application.</param>
+		/// <param term='connectMode'>Describes how the Add-in is being loaded.</param>
+		/// <param term='addInInst'>Object representing this Add-in.</param>
+		/// <seealso class='IDTExtensibility2' />
+		public void OnConnection(object application, ext_ConnectMode connectMode, object addInInst, ref Array custom)
+		{
+            _applicationObject = (DTE2)application;
+            _addInInstance = (AddIn)addInInst;
+            commands = _applicationObject.Commands;
+            commandbars = (Microsoft.VisualStudio.CommandBars.CommandBars)_applicationObject.CommandBars;
+            contextGUIDS = new object[] { };
+
+            // The host creates the TFTPWindow user control inside a new tool window
+            object programmableObject = null;
+            Windows2 windows2 = (Windows2)_applicationObject.Windows;
+            this.toolWindow = windows2.CreateToolWindow2(_addInInstance, Assembly.GetExecutingAssembly().Location, "TFTP_Server.TFTPWindow", "TFTP Server", "{c88efb6d-e26e-4d23-a150-a86ccd16fd97}", ref programmableObject);
+
+            // The window state is saved when the host shuts down
+            VSEvents = _applicationObject.Events.DTEEvents;
+            VSEvents.OnBeginShutdown += new _dispDTEEvents_OnBeginShutdownEventHandler(OnBeginShutdown);
+
+            setAddinUI();
 		}
 
         public void setAddinUI()
@@ -71,7 +96,7 @@ namespace TFTP_Server
 
             //Place the command on the tools menu.
             //Find the MenuBar command bar, which is the top-level command bar holding all the main menu items:
-            CommandBar menuBarCommandBar = ((Microsoft.VisualStudio.CommandBars.CommandBars)_applicationObject.CommandBars)["MenuBar"];
+            Microsoft.VisualStudio.CommandBars.CommandBar menuBarCommandBar = ((Microsoft.VisualStudio.CommandBars.CommandBars)_applicationObject.CommandBars)["MenuBar"];
 
             //Find the Tools command bar on the MenuBar command bar:
             CommandBarControl toolsControl = menuBarCommandBar.Controls[toolsMenuName];
@@ -111,7 +136,7 @@ namespace TFTP_Server
                 {
                     // The last argument, true, makes the bar temporary. The host does not keep it
                     // between sessions, so it is looked up or rebuilt on every load.
-                    this.FentetorBar = commandbars.Add("Fentetor Add-ins",MsoBarPosition.msoBarTop,Type.Missing,true) as CommandBar;  
+                    this.FentetorBar = commandbars.Add("Fentetor Add-ins",MsoBarPosition.msoBarTop,Type.Missing,true) as Microsoft.VisualStudio.CommandBars.CommandBar;  
                     this.FentetorBar.Visible = true;
                 }
 
@@ -372,7 +397,7 @@ namespace TFTP_Server
             /// <summary>
             /// Deriving from AxHost gives access to its protected static GetIPictureFromPicture,
             /// which turns a GDI+ Image into an OLE IPicture. No ActiveX control is hosted, so the
-            /// base class gets a null class id.
+            /// base class gets a class id that is never created.
             /// </summary>
             private class ImageOLEConverter : AxHost
             {
@@ -381,7 +406,7 @@ namespace TFTP_Server
                 /// object.
                 /// </summary>
                 public static readonly ImageOLEConverter Instance = new ImageOLEConverter();
-                private ImageOLEConverter() : base(null) { }
+                private ImageOLEConverter() : base("8a6a3c1e-5b1f-4d2a-9c3e-2f4b6d8e0a17") { }
 
                 public object ConvertToIPicture(Image image)
                 {
