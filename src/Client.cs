@@ -143,6 +143,12 @@ namespace TFTP_Server
         /// <param name="state">The state.</param>
         private void TimerProc(object state)
         {
+            // The retries write on the window's lists, so they run on the window's thread
+            if (twindow.InvokeRequired)
+            {
+                twindow.Invoke(new TimerCallback(TimerProc), new object[] { state });
+                return;
+            }
             if (alive)
             {
                 // The timer passed in as state shadows the field of the same name, so the Dispose
@@ -199,6 +205,12 @@ namespace TFTP_Server
         /// <param name="state">The state.</param>
         private void TimerProc_client(object state)
         {
+            // The retries write on the window's lists, so they run on the window's thread
+            if (twindow.InvokeRequired)
+            {
+                twindow.Invoke(new TimerCallback(TimerProc_client), new object[] { state });
+                return;
+            }
             if (alive)
             {
                 if (tableind != -1)

@@ -882,8 +882,16 @@ namespace TFTP_Server
 		/// <summary>
 		/// Client connections handler
 		/// </summary>
+		delegate void ClientAdminCallback(EndPoint tmpr, byte[] buff, int rec);
 		public void clientadmin(EndPoint tmpr, byte[] buff, int rec)
 		{
+			//The packets are handled on the window's thread, as they write on its lists
+			if (this.InvokeRequired)
+			{
+				ClientAdminCallback d = new ClientAdminCallback(clientadmin);
+				this.Invoke(d, new object[] { tmpr, buff, rec });
+				return;
+			}
 			//Checks if the connection is temporary (first time) or active
 			if (!this.connex.ContainsKey(tmpr))
 			{
@@ -1373,7 +1381,7 @@ namespace TFTP_Server
 							tmp_client.wr = new FileStream(op_file, FileMode.Append); //Open specified file
 							tmp_client.wr.Write(tmp_client.buffer, 4, recv-4);
 							tmp_client.wr.Close();
-							if ((recv-2)<this.general_client.pack_size)
+							if ((recv-4)<this.general_client.pack_size)
 							{
 								this.general_client.last_package=true;
 							}
@@ -1398,7 +1406,7 @@ namespace TFTP_Server
 					tmp_client.wr = new FileStream(op_file, FileMode.Append); //Open specified file
 					tmp_client.wr.Write(tmp_client.buffer, 4, recv-4);
 					tmp_client.wr.Close();
-					if ((recv-2)<this.general_client.pack_size)
+					if ((recv-4)<this.general_client.pack_size)
 					{
 						this.general_client.last_package=true;
 					}
@@ -1417,12 +1425,12 @@ namespace TFTP_Server
 						tmp_client.wr.Close();
 						if (this.general_client!=null)
 						{
-							if ((recv-2)<this.general_client.pack_size)
+							if ((recv-4)<this.general_client.pack_size)
 							{
 								this.general_client.last_package=true;
 							}
 						}
-						if(!this.clearpressed && this.DGClient[3, tmp_client.tableind].Value.ToString().Contains("Waiting"))
+						if(!this.clearpressed && Convert.ToString(this.DGClient[3, tmp_client.tableind].Value).Contains("Waiting"))
 						{
 							this.DGClient[0, tmp_client.tableind].Value = CommandBar.Transfer;
 							this.DGClient[3, tmp_client.tableind].Value = "Receiving ...";
@@ -1643,7 +1651,7 @@ namespace TFTP_Server
 			    {
 				    try
 				    {
-					    if (this.DS[3, tmp_client.tableind].Value.ToString().Contains("Waiting"))
+					    if (Convert.ToString(this.DS[3, tmp_client.tableind].Value).Contains("Waiting"))
 					    {
 						    this.DS[0, tmp_client.tableind].Value = CommandBar.Transfer;
 						    this.DS[3, tmp_client.tableind].Value = "Sending ...";
@@ -2288,7 +2296,7 @@ namespace TFTP_Server
 				EndPoint id = ip;
 				if (this.connex.Contains(id))
 				{
-					if (this.DGClient[3, i].Value.ToString().Contains("Receiving") || this.DGClient[1, i].Value.ToString().Contains("Waiting"))
+					if (Convert.ToString(this.DGClient[3, i].Value).Contains("Receiving") || Convert.ToString(this.DGClient[3, i].Value).Contains("Waiting"))
 					{
 						if (((client)this.connex[id]).isclient)
 						{
@@ -2407,7 +2415,7 @@ namespace TFTP_Server
 				{
 					if (DS.CurrentRow.Index != -1)
 					{
-						if (DS[3, DS.CurrentRow.Index].Value.ToString().Contains("Sending") || DS[3, DS.CurrentRow.Index].Value.ToString().Contains("Waiting"))
+						if (Convert.ToString(DS[3, DS.CurrentRow.Index].Value).Contains("Sending") || Convert.ToString(DS[3, DS.CurrentRow.Index].Value).Contains("Waiting"))
 						{
 							BCancel.Enabled = true;
 						}
@@ -2437,7 +2445,7 @@ namespace TFTP_Server
 				{
 					if (DGClient.CurrentRow.Index != -1)
 					{
-						if (DGClient[3, DGClient.CurrentRow.Index].Value.ToString().Contains("Receiving") || DGClient[3, DGClient.CurrentRow.Index].Value.ToString().Contains("Waiting"))
+						if (Convert.ToString(DGClient[3, DGClient.CurrentRow.Index].Value).Contains("Receiving") || Convert.ToString(DGClient[3, DGClient.CurrentRow.Index].Value).Contains("Waiting"))
 						{
 							BCancel.Enabled = true;
 						}

@@ -1,0 +1,112 @@
+using System.ComponentModel;
+using System.IO;
+using Xunit;
+
+namespace TFTP_Server.Tests
+{
+	public class ClientTests
+	{
+		/// <summary>A window that may receive, set to get remote.bin from the given remote server.</summary>
+		static ShownWindow Window(Peer remote, string packageSize)
+		{
+			ShownWindow w = new ShownWindow("Rectrans", "3", "ServerIP", "127.0.0.1", "ServerPort", remote.Port.ToString(), "RemoteFile", "remote.bin", "PackageSize", packageSize);
+			w.Start();
+			return w;
+		}
+
+		[Fact]
+		public void GetsRemoteFileWithNegotiatedBlockSize()
+		{
+			using (Peer remote = new Peer())
+			using (ShownWindow w = Window(remote, "1024"))
+			{
+				byte[] content = Peer.Content(2047);
+				w.Window.BGetFile.PerformClick();
+				Assert.Equal(new[] { "remote.bin", "octet", "blksize", "1024" }, Peer.Fields(remote.Receive()));
+				Assert.Equal(w.Port, remote.Last.Port);
+				remote.Send(Peer.Oack("1024"));
+				Assert.Equal(Peer.Ack(0), remote.Receive());
+				remote.Send(Peer.Data(1, content, 0, 1024));
+				Assert.Equal(Peer.Ack(1), remote.Receive());
+				// A last block of 1023 bytes, one short of the block size
+				remote.Send(Peer.Data(2, content, 1024, 1023));
+				Assert.Equal(Peer.Ack(2), remote.Receive());
+
+				Pump.Until(() => "Completed".Equals(w.Window.DGClient[3, 0].Value));
+				Assert.Equal("2047 bytes", w.Window.DGClient[4, 0].Value);
+				Assert.Equal(content, File.ReadAllBytes("C:\\remote.bin"));
+			}
+		}
+
+		[Fact]
+		public void GetsRemoteFileOfOneShortBlock()
+		{
+			using (Peer remote = new Peer())
+			using (ShownWindow w = Window(remote, "512"))
+			{
+				byte[] content = Peer.Content(511);
+				w.Window.BGetFile.PerformClick();
+				Assert.Equal(new[] { "remote.bin", "octet" }, Peer.Fields(remote.Receive()));
+				remote.Send(Peer.Data(1, content, 0, 511));
+				Assert.Equal(Peer.Ack(1), remote.Receive());
+
+				Pump.Until(() => "Completed".Equals(w.Window.DGClient[3, 0].Value));
+				Assert.Equal(content, File.ReadAllBytes("C:\\remote.bin"));
+			}
+		}
+
+		[Fact]
+		public void ShowsErrorFromRemoteServer()
+		{
+			using (Peer remote = new Peer())
+			using (ShownWindow w = Window(remote, "512"))
+			{
+				w.Window.BGetFile.PerformClick();
+				remote.Receive();
+				remote.Send(Peer.Error(1, "File not found"));
+
+				Pump.Until(() => w.Window.DGClient.Rows.Count == 1 && "Error".Equals(w.Window.DGClient[3, 0].Value));
+				Assert.Equal(remote.Name, w.Window.DGClient[1, 0].Value);
+				Assert.False(File.Exists("C:\\remote.bin"));
+				Assert.True(w.Window.BGetFile.Enabled);
+			}
+		}
+
+		[Fact]
+		public void SortingKeepsWaitingDownloadUpdatingItsOwnRow()
+		{
+			using (Peer first = new Peer())
+			using (Peer waiting = new Peer())
+			using (ShownWindow w = Window(first, "512"))
+			{
+				byte[] content = Peer.Content(600);
+				w.Window.BGetFile.PerformClick();
+				first.Receive();
+				first.Send(Peer.Data(1, content, 0, 100));
+				first.Receive();
+				Pump.Until(() => "Completed".Equals(w.Window.DGClient[3, 0].Value));
+
+				w.Set("ServerPort", waiting.Port.ToString());
+				w.Set("RemoteFile", "second.bin");
+				Pump.Until(() => w.Window.BGetFile.Enabled);
+				w.Window.BGetFile.PerformClick();
+				waiting.Receive();
+				waiting.Send(Peer.Data(1, content, 0, 512));
+				Assert.Equal(Peer.Ack(1), waiting.Receive());
+				Pump.Until(() => w.Window.DGClient[3, 1].Value.ToString().StartsWith("Waiting"));
+
+				// Puts the waiting download on the first row
+				w.Window.DGClient.Sort(w.Window.DGClient.Columns[1], string.CompareOrdinal(waiting.Name, first.Name) > 0 ? ListSortDirection.Descending : ListSortDirection.Ascending);
+				Assert.Equal(waiting.Name, w.Window.DGClient[1, 0].Value);
+				string before = w.Window.DGClient[3, 0].Value.ToString();
+				Pump.Until(() => !before.Equals(w.Window.DGClient[3, 0].Value));
+				Assert.StartsWith("Waiting... ", w.Window.DGClient[3, 0].Value.ToString());
+				Assert.Equal("Completed", w.Window.DGClient[3, 1].Value);
+
+				waiting.Send(Peer.Data(2, content, 512, 88));
+				Pump.Until(() => "Completed".Equals(w.Window.DGClient[3, 0].Value));
+				Assert.Equal(content, File.ReadAllBytes("C:\\second.bin"));
+			}
+		}
+	}
+}
