@@ -879,10 +879,10 @@ namespace TFTP_Server
 			}
 		}
 
+		delegate void ClientAdminCallback(EndPoint tmpr, byte[] buff, int rec);
 		/// <summary>
 		/// Client connections handler
 		/// </summary>
-		delegate void ClientAdminCallback(EndPoint tmpr, byte[] buff, int rec);
 		public void clientadmin(EndPoint tmpr, byte[] buff, int rec)
 		{
 			//The packets are handled on the window's thread, as they write on its lists

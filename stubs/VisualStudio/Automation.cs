@@ -234,7 +234,7 @@ namespace VisualStudioStub
 		/// <summary>Puts a new control at the 1-based position; a popup gets its own bar.</summary>
 		public HostControl Insert(MsoControlType type, int position)
 		{
-			HostControl control = new HostControl(bar, type);
+			HostControl control = new HostControl(bar);
 			if (type == MsoControlType.msoControlPopup)
 			{
 				control.CommandBar = new HostCommandBar(bars, "", control.AsInterface);
@@ -251,14 +251,12 @@ namespace VisualStudioStub
 
 		private readonly HostCommandBar bar;
 
-		public HostControl(HostCommandBar bar, MsoControlType type)
+		public HostControl(HostCommandBar bar)
 		{
 			this.bar = bar;
-			Type = type;
 			Visible = true;
 		}
 
-		public MsoControlType Type { get; private set; }
 		public string Caption { get; set; }
 		public bool BeginGroup { get; set; }
 		public MsoButtonStyle Style { get; set; }
@@ -312,17 +310,17 @@ namespace VisualStudioStub
 	{
 		protected override Type Face { get { return typeof(Window); } }
 
+		private readonly Form form;
+
 		public HostWindow(Form form)
 		{
-			Form = form;
+			this.form = form;
 		}
-
-		public Form Form { get; private set; }
 
 		public bool Visible
 		{
-			get { return Form.Visible; }
-			set { Form.Visible = value; }
+			get { return form.Visible; }
+			set { form.Visible = value; }
 		}
 	}
 }
