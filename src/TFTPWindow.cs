@@ -1209,7 +1209,7 @@ namespace TFTP_Server
 				tmp_client.StartTimer();
 			}
 			//Sends the OACK package
-			s.SendTo(package, package.Length, System.Net.Sockets.SocketFlags.None, tmp_client.tmpRemote);
+			s.SendTo(package, j, System.Net.Sockets.SocketFlags.None, tmp_client.tmpRemote);
 
 		}
 
@@ -1501,7 +1501,7 @@ namespace TFTP_Server
 			int i=4;
 			string errormessage="";
 
-			if (timeout != null)
+			if (timeout != null && this.general_client != null)
 			{
 				this.timeout.Dispose();
 				tmp_client.isclient=true;
@@ -2521,7 +2521,7 @@ namespace TFTP_Server
 					string packsize= get_element("PackageSize");
 					string mode = "octet";
 
-					IPEndPoint ip = new IPEndPoint(IPAddress.Parse(remoteip),Convert.ToInt32(remoteport));
+					IPEndPoint ip = new IPEndPoint(this.valid_ip(remoteip) ? IPAddress.Parse(remoteip) : IPAddress.None,this.valid_port(remoteport) ? Convert.ToInt32(remoteport) : 0);
 
 					EndPoint id = ip;
 

@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using System.IO;
+using System.Windows.Forms;
 using Xunit;
 
 namespace TFTP_Server.Tests
@@ -69,6 +70,31 @@ namespace TFTP_Server.Tests
 				Assert.Equal(remote.Name, w.Window.DGClient[1, 0].Value);
 				Assert.False(File.Exists("C:\\remote.bin"));
 				Assert.True(w.Window.BGetFile.Enabled);
+			}
+		}
+
+		[Fact]
+		public void ServedClientErrorAfterGetGoesToItsServerRow()
+		{
+			using (Peer remote = new Peer())
+			using (Peer client = new Peer())
+			using (ShownWindow w = Window(remote, "512"))
+			{
+				byte[] content = Peer.Content(600);
+				w.Window.BGetFile.PerformClick();
+				remote.Receive();
+				remote.Send(Peer.Data(1, content, 0, 100));
+				remote.Receive();
+				Pump.Until(() => "Completed".Equals(w.Window.DGClient[3, 0].Value));
+
+				File.WriteAllBytes("C:\\served.bin", content);
+				client.Send(Peer.Rrq("served.bin"), w.Server);
+				client.Receive();
+				client.Send(Peer.Error(0, "Disk full"));
+
+				Pump.Until(() => w.Window.DS.Rows.Count == 1 && "Error".Equals(w.Window.DS[3, 0].Value));
+				Assert.Contains("Disk full", Pump.Get<TextBox>(w.Window, "ELog").Text);
+				Assert.Equal("Completed", w.Window.DGClient[3, 0].Value);
 			}
 		}
 

@@ -53,6 +53,7 @@ namespace TFTP_Server.Tests
 				w.Start();
 				client.Send(Peer.Rrq("file.bin", "blksize", "1024"), w.Server);
 				byte[] oack = client.Receive();
+				Assert.Equal(15, oack.Length);
 				Assert.Equal(6, oack[1]);
 				Assert.Equal(new[] { "blksize", "1024" }, Peer.Fields(oack));
 				client.Send(Peer.Ack(0));

@@ -138,6 +138,7 @@ namespace VisualStudioStub
 			Host host = new Host(args[0]);
 			host.Start();
 			Application.Run(host.MainWindow);
+			Environment.Exit(0);
 		}
 	}
 }
