@@ -15,6 +15,16 @@ namespace TFTP_Server.Tests
 			return w;
 		}
 
+		/// <summary>Runs a Get of one short block from the remote server to its end.</summary>
+		static void CompleteGetOfOneBlock(ShownWindow w, Peer remote, byte[] content)
+		{
+			w.Window.BGetFile.PerformClick();
+			remote.Receive();
+			remote.Send(Peer.Data(1, content, 0, 100));
+			remote.Receive();
+			Pump.Until(() => "Completed".Equals(w.Window.DGClient[3, 0].Value));
+		}
+
 		[Fact]
 		public void GetsRemoteFileWithNegotiatedBlockSize()
 		{
@@ -81,11 +91,7 @@ namespace TFTP_Server.Tests
 			using (ShownWindow w = Window(remote, "512"))
 			{
 				byte[] content = Peer.Content(600);
-				w.Window.BGetFile.PerformClick();
-				remote.Receive();
-				remote.Send(Peer.Data(1, content, 0, 100));
-				remote.Receive();
-				Pump.Until(() => "Completed".Equals(w.Window.DGClient[3, 0].Value));
+				CompleteGetOfOneBlock(w, remote, content);
 
 				File.WriteAllBytes("C:\\served.bin", content);
 				client.Send(Peer.Rrq("served.bin"), w.Server);
@@ -106,11 +112,7 @@ namespace TFTP_Server.Tests
 			using (ShownWindow w = Window(first, "512"))
 			{
 				byte[] content = Peer.Content(600);
-				w.Window.BGetFile.PerformClick();
-				first.Receive();
-				first.Send(Peer.Data(1, content, 0, 100));
-				first.Receive();
-				Pump.Until(() => "Completed".Equals(w.Window.DGClient[3, 0].Value));
+				CompleteGetOfOneBlock(w, first, content);
 
 				w.Set("ServerPort", waiting.Port.ToString());
 				w.Set("RemoteFile", "second.bin");
