@@ -83,8 +83,8 @@ namespace TFTP_Server
                     // Percent is the bytes counted so far (pack_ind times pack_size) over size,
                     // with the 100L factor forcing the product into long arithmetic. For example,
                     // 40 packets of 512 bytes against a 40960-byte file gives 20480 * 100 / 40960
-                    // = 50 %. A size of zero would throw here.
-                    string strg2 = (((pack_ind * pack_size) * 100L) / size).ToString() + " %";
+                    // = 50 %. An empty file (size zero) shows 0 %.
+                    string strg2 = (size == 0 ? 0 : ((pack_ind * pack_size) * 100L) / size).ToString() + " %";
                     served = strg;
                     percent = strg2;
                 }

@@ -141,7 +141,7 @@ namespace TFTP_Server
                 }
 
                 //Add the control:
-                if (this.FentetorBar.Controls.Count != 0)
+                if (this.FentetorBar.Controls.Count == 0)
                 {
                     stdCmdBarCtl = (CommandBarControl)command.AddControl(this.FentetorBar, 1);
                 }

@@ -867,6 +867,7 @@ namespace TFTP_Server
 				}
 				catch
 				{
+					continue;
 				}
 				if  (tmpRemote!=this.s.LocalEndPoint)
 				{
@@ -1059,7 +1060,7 @@ namespace TFTP_Server
 					value=value.Insert(value.Length,Encoding.ASCII.GetString(tmp_client.buffer,i,1));
 					try
 					{
-						pack_size=(int)Convert.ToUInt32(value);
+						pack_size=(int)Math.Min(Convert.ToUInt32(value), 65464); //65464 is the largest block size TFTP allows
 						tmp_client.pack_size=pack_size;
 					}
 					catch
@@ -1226,7 +1227,7 @@ namespace TFTP_Server
 					tmp_client.timer.Dispose();
 				}
 				this.connex.Remove(tmp_client.tmpRemote);
-				
+				return;
 			}
 
 			if (this.timeout != null)
@@ -1266,11 +1267,11 @@ namespace TFTP_Server
 
 			}
 			i++;
-			if (pack1.Equals("blksize"))
+			if (pack1.Equals("blksize") && int.TryParse(pack2, out _))
 			{
 				this.pack_size=Convert.ToInt32(pack2);
 			}
-			else if (pack3.Equals("blksize"))
+			else if (pack3.Equals("blksize") && int.TryParse(pack4, out _))
 			{
 				this.pack_size=Convert.ToInt32(pack4);
 			}
@@ -1279,6 +1280,8 @@ namespace TFTP_Server
 				this.pack_size=512;
 			}
 			tmp_client.pack_size=this.pack_size;
+			if (this.general_client!=null)
+				this.general_client.pack_size=this.pack_size;
 			this.generateack(0, tmp_client, 0);
 		}
 

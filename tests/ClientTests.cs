@@ -50,6 +50,40 @@ namespace TFTP_Server.Tests
 		}
 
 		[Fact]
+		public void TakesTheBlockSizeTheRemoteServerAcknowledges()
+		{
+			using (Peer remote = new Peer())
+			using (Peer other = new Peer())
+			using (ShownWindow w = Window(remote, "1024"))
+			{
+				byte[] content = Peer.Content(612);
+				w.Window.BGetFile.PerformClick();
+				remote.Receive();
+				// The server offers 512 bytes for the 1024 asked
+				remote.Send(Peer.Oack("512"));
+				Assert.Equal(Peer.Ack(0), remote.Receive());
+				remote.Send(Peer.Data(1, content, 0, 512));
+				Assert.Equal(Peer.Ack(1), remote.Receive());
+				remote.Send(Peer.Data(2, content, 512, 100));
+				Assert.Equal(Peer.Ack(2), remote.Receive());
+				Pump.Until(() => "Completed".Equals(w.Window.DGClient[3, 0].Value));
+				Assert.Equal(content, File.ReadAllBytes("C:\\remote.bin"));
+
+				// A block size that is not a number counts as none: the default 512
+				w.Set("ServerPort", other.Port.ToString());
+				w.Set("RemoteFile", "second.bin");
+				Pump.Until(() => w.Window.BGetFile.Enabled);
+				w.Window.BGetFile.PerformClick();
+				other.Receive();
+				other.Send(Peer.Oack("abc"));
+				Assert.Equal(Peer.Ack(0), other.Receive());
+				other.Send(Peer.Data(1, content, 0, 100));
+				Assert.Equal(Peer.Ack(1), other.Receive());
+				Pump.Until(() => "Completed".Equals(w.Window.DGClient[3, 1].Value));
+			}
+		}
+
+		[Fact]
 		public void GetsRemoteFileOfOneShortBlock()
 		{
 			using (Peer remote = new Peer())

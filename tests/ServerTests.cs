@@ -59,6 +59,12 @@ namespace TFTP_Server.Tests
 				client.Send(Peer.Ack(0));
 				Assert.Equal(content, ReceiveFile(client, 1024));
 				Pump.Until(() => "Completed".Equals(w.Window.DS[3, 0].Value));
+
+				// A block size above the largest that TFTP allows is answered with that largest
+				client.Send(Peer.Rrq("file.bin", "blksize", "100000"), w.Server);
+				Assert.Equal(new[] { "blksize", "65464" }, Peer.Fields(client.Receive()));
+				client.Send(Peer.Ack(0));
+				Assert.Equal(content, ReceiveFile(client, 65464));
 			}
 		}
 
@@ -82,6 +88,12 @@ namespace TFTP_Server.Tests
 				Pump.Until(() => w.Window.DS.Rows.Count == 2);
 				Assert.Equal("Error", w.Window.DS[3, 0].Value);
 				Assert.Equal("Error", w.Window.DS[3, 1].Value);
+
+				// The progress of the empty file's row is refreshed without dividing by its size
+				TFTP_Server.client served = new TFTP_Server.client(client.Last, w.Window);
+				served.tableind = 1;
+				served.timeout_Callback(null);
+				Assert.Equal("0 %", served.percent);
 			}
 		}
 
