@@ -78,24 +78,19 @@ namespace TFTP_Server
                 Object[] obj = new Object[3];
                 if (!isclient)
                 {
-                    int aux = pack_ind * pack_size;
-                    string strg = aux.ToString() + " bytes";
+                    served = (pack_ind * pack_size).ToString() + " bytes";
                     // Percent is the bytes counted so far (pack_ind times pack_size) over size,
                     // with the 100L factor forcing the product into long arithmetic. For example,
                     // 40 packets of 512 bytes against a 40960-byte file gives 20480 * 100 / 40960
                     // = 50 %. An empty file (size zero) shows 0 %.
-                    string strg2 = (size == 0 ? 0 : ((pack_ind * pack_size) * 100L) / size).ToString() + " %";
-                    served = strg;
-                    percent = strg2;
+                    percent = (size == 0 ? 0 : ((pack_ind * pack_size) * 100L) / size).ToString() + " %";
                 }
                 else
                 {
                     // As a client the total size is not tracked, so only the byte count is shown
                     // and the percent stays "???".
-                    string strg = (pack_ind * pack_size).ToString() + " bytes";
-                    string strg2 = "???";
-                    served = strg;
-                    percent = strg2;
+                    served = (pack_ind * pack_size).ToString() + " bytes";
+                    percent = "???";
                 }
                 obj[0] = tmpRemote;
                 obj[1] = served;
@@ -105,9 +100,9 @@ namespace TFTP_Server
                 try
                 {
                     if (!isclient)
-                        twindow.RefreshDG((Object[])obj);
+                        twindow.RefreshDG(obj);
                     else
-                        twindow.RefreshDG_Client((Object[])obj);
+                        twindow.RefreshDG_Client(obj);
                 }
                 catch { }
             }

@@ -96,7 +96,7 @@ namespace TFTP_Server
 
             //Place the command on the tools menu.
             //Find the MenuBar command bar, which is the top-level command bar holding all the main menu items:
-            Microsoft.VisualStudio.CommandBars.CommandBar menuBarCommandBar = ((Microsoft.VisualStudio.CommandBars.CommandBars)_applicationObject.CommandBars)["MenuBar"];
+            Microsoft.VisualStudio.CommandBars.CommandBar menuBarCommandBar = commandbars["MenuBar"];
 
             //Find the Tools command bar on the MenuBar command bar:
             CommandBarControl toolsControl = menuBarCommandBar.Controls[toolsMenuName];
@@ -149,7 +149,7 @@ namespace TFTP_Server
                 {
                     stdCmdBarCtl = (CommandBarControl)command.AddControl(this.FentetorBar, this.FentetorBar.Controls.Count + 1);
                 }
-                stdCmdBarCtl.BeginGroup = true; ;
+                stdCmdBarCtl.BeginGroup = true;
                 stdCmdBarCtl.Caption = "Show TFTP Server";
                 // This cast assumes AddControl returned a button. The icon-only style hides the
                 // caption on the toolbar.

@@ -905,7 +905,7 @@ namespace TFTP_Server
 						client cliente = new client(tmpr, twin);
 						cliente.buffer = buff;
 						this.connex.Add(tmpr, cliente);
-						this.selecttask((client)this.connex[tmpr], rec);
+						this.selecttask(cliente, rec);
 					}
 						//Checks if the package is a complement of another, example an ACK or a DATA package part 2.
 					else if (buff[1] == 3 && buff[2] == 0 && buff[3] == 1) //DATARQ in register #1, mean new connection but it's write request
@@ -913,7 +913,7 @@ namespace TFTP_Server
 						client cliente = new client(tmpr, twin);
 						cliente.buffer = buff;
 						this.connex.Add(tmpr, cliente);
-						this.selecttask((client)this.connex[tmpr], rec);
+						this.selecttask(cliente, rec);
 					}
 				}
 			}
@@ -1338,11 +1338,10 @@ namespace TFTP_Server
 					}
 					oack_rec=false;
 
-					int temp=recv-4;
-					string services = ""+temp.ToString()+" bytes";
+					string served = (recv-4).ToString()+" bytes";
 
 					string percent="???";
-					tmp_client.served=services;
+					tmp_client.served=served;
 					tmp_client.percent=percent;
 					if (tmp_client.first_client==0) //If it's the first time of the transfer, there is no datagridview row
 					{
@@ -1352,7 +1351,7 @@ namespace TFTP_Server
 						string[] rowdata = { "", tmp_client.tmpRemote.ToString(),
 							this.general_client.file_name,
 							"Receiving ...",
-							services,
+							served,
 							"???",
 							percent };
 						this.AddDG_Client(rowdata);
@@ -1533,7 +1532,7 @@ namespace TFTP_Server
 
 				DS[0, tmp_client.tableind].Value = CommandBar.Error;
 				DS[3, tmp_client.tableind].Value = "Error";
-				this.AddtextLog("Error with connection "+tmp_client.tmpRemote.ToString()+": "+errormessage.ToString()+" ("+tmp_client.buffer[3].ToString()+"). Connection closed.");
+				this.AddtextLog("Error with connection "+tmp_client.tmpRemote.ToString()+": "+errormessage+" ("+tmp_client.buffer[3].ToString()+"). Connection closed.");
 				this.check_BCancel();
 			}
 			else
@@ -1554,7 +1553,7 @@ namespace TFTP_Server
 
 				DGClient[0, tmp_client.tableind].Value = CommandBar.Error;
 				DGClient[3, tmp_client.tableind].Value = "Error";
-				this.AddtextLog("Error with connection "+tmp_client.tmpRemote.ToString()+": "+errormessage.ToString()+" ("+tmp_client.buffer[3].ToString()+"). Connection closed.");
+				this.AddtextLog("Error with connection "+tmp_client.tmpRemote.ToString()+": "+errormessage+" ("+tmp_client.buffer[3].ToString()+"). Connection closed.");
 				this.check_BCancel_Client();
 			}
 			if (tmp_client.timer != null)
@@ -1783,8 +1782,7 @@ namespace TFTP_Server
 			}
 			this.AddtextLog("Error with connection "+tmp_client.tmpRemote.ToString()+": "+errs+" ("+nerror+"). Connection closed.");
 			//Change error message to byte
-			byte[] errors = new byte[errs.Length];
-			errors = System.Text.Encoding.Default.GetBytes(errs);
+			byte[] errors = System.Text.Encoding.Default.GetBytes(errs);
 
 			//Join message error to packet
 			byte[] package = new byte[errs.Length+5];  //2error bytes, 2error num bytes, el resto del mensaje y uno pa null
@@ -1877,9 +1875,7 @@ namespace TFTP_Server
 					{
 						DGClient[0, tmp_client.tableind].Value = CommandBar.OK;
 						DGClient[3, tmp_client.tableind].Value = "Completed";
-						DataGridViewCell c4 = DGClient[4, tmp_client.tableind];
-						int a = ((packnumber-1)*this.general_client.pack_size+rcv-4);
-						c4.Value = a.ToString()+" bytes";
+						DGClient[4, tmp_client.tableind].Value = ((packnumber-1)*this.general_client.pack_size+rcv-4).ToString()+" bytes";
 						DGClient[6, tmp_client.tableind].Value = "100 %";
 					}
 					tmp_client.first_client=0;
@@ -2075,9 +2071,7 @@ namespace TFTP_Server
 				for (int i=0; i<this.DS.Rows.Count; i++)
 				{
 					string strip = this.DS[1, i].Value.ToString();
-					IPEndPoint ip = new IPEndPoint(IPAddress.Parse(strip.Substring(0,strip.LastIndexOf(":"))),Convert.ToInt32(strip.Substring(strip.LastIndexOf(":")+1)));
-
-					EndPoint key = ip;
+					EndPoint key = new IPEndPoint(IPAddress.Parse(strip.Substring(0,strip.LastIndexOf(":"))),Convert.ToInt32(strip.Substring(strip.LastIndexOf(":")+1)));
 					if (!tmpclients.ContainsKey(key))
 					{
 						tmpclients.Add(key, key);
@@ -2141,8 +2135,7 @@ namespace TFTP_Server
 				for (int i=0; i<this.DGClient.Rows.Count; i++)
 				{
 					string strip = this.DGClient[1, i].Value.ToString();
-					IPEndPoint ip = new IPEndPoint(IPAddress.Parse(strip.Substring(0,strip.LastIndexOf(":"))),Convert.ToInt32(strip.Substring(strip.LastIndexOf(":")+1)));
-					EndPoint key = ip;
+					EndPoint key = new IPEndPoint(IPAddress.Parse(strip.Substring(0,strip.LastIndexOf(":"))),Convert.ToInt32(strip.Substring(strip.LastIndexOf(":")+1)));
 					if (!tmpclients.ContainsKey(key))
 					{
 						tmpclients.Add(key, key);
@@ -2270,8 +2263,7 @@ namespace TFTP_Server
 			for (int i=0; i<this.DS.Rows.Count; i++)
 			{
 				strip = this.DS[1, i].Value.ToString();
-				IPEndPoint ip = new IPEndPoint(IPAddress.Parse(strip.Substring(0,strip.LastIndexOf(":"))),Convert.ToInt32(strip.Substring(strip.LastIndexOf(":")+1)));
-				EndPoint id = ip;
+				EndPoint id = new IPEndPoint(IPAddress.Parse(strip.Substring(0,strip.LastIndexOf(":"))),Convert.ToInt32(strip.Substring(strip.LastIndexOf(":")+1)));
 				if (this.connex.Contains(id))
 				{
 					if (!((client)this.connex[id]).isclient)
@@ -2295,8 +2287,7 @@ namespace TFTP_Server
 			for (int i=0; i<this.DGClient.Rows.Count; i++)
 			{
 				strip = this.DGClient[1, i].Value.ToString();
-				IPEndPoint ip = new IPEndPoint(IPAddress.Parse(strip.Substring(0,strip.LastIndexOf(":"))),Convert.ToInt32(strip.Substring(strip.LastIndexOf(":")+1)));
-				EndPoint id = ip;
+				EndPoint id = new IPEndPoint(IPAddress.Parse(strip.Substring(0,strip.LastIndexOf(":"))),Convert.ToInt32(strip.Substring(strip.LastIndexOf(":")+1)));
 				if (this.connex.Contains(id))
 				{
 					if (Convert.ToString(this.DGClient[3, i].Value).Contains("Receiving") || Convert.ToString(this.DGClient[3, i].Value).Contains("Waiting"))
@@ -2320,9 +2311,7 @@ namespace TFTP_Server
 			if (TFTPTab.SelectedIndex==0 && DS.SelectedCells.Count > 0)
 			{
 				string strip = DS[1, DS.CurrentRow.Index].Value.ToString();
-				IPEndPoint ip = new IPEndPoint(IPAddress.Parse(strip.Substring(0,strip.LastIndexOf(":"))),Convert.ToInt32(strip.Substring(strip.LastIndexOf(":")+1)));
-
-				EndPoint id = ip;
+				EndPoint id = new IPEndPoint(IPAddress.Parse(strip.Substring(0,strip.LastIndexOf(":"))),Convert.ToInt32(strip.Substring(strip.LastIndexOf(":")+1)));
 				if (this.connex.Contains(id))
 				{
 					client tmp_client = (client)this.connex[id];
@@ -2349,9 +2338,7 @@ namespace TFTP_Server
 			else if (TFTPTab.SelectedIndex==1 && DGClient.SelectedCells.Count>0)
 			{
 				string strip = DGClient[1, DGClient.CurrentRow.Index].Value.ToString();
-				IPEndPoint ip = new IPEndPoint(IPAddress.Parse(strip.Substring(0,strip.LastIndexOf(":"))),Convert.ToInt32(strip.Substring(strip.LastIndexOf(":")+1)));
-
-				EndPoint id = ip;
+				EndPoint id = new IPEndPoint(IPAddress.Parse(strip.Substring(0,strip.LastIndexOf(":"))),Convert.ToInt32(strip.Substring(strip.LastIndexOf(":")+1)));
 				if (this.connex.Contains(id))
 				{
 					client tmp_client = (client)this.connex[id];
@@ -2489,14 +2476,13 @@ namespace TFTP_Server
 		private void SDLog_FileOk(object sender, System.ComponentModel.CancelEventArgs e)
 		{
 
-			string mylog = this.ELog.Text;
 			using (StreamWriter sw = new StreamWriter(this.SDLog.FileName, false)) 
 			{
 				sw.WriteLine("-------------------------------");
 				sw.WriteLine("TFTP Log: " + DateTime.Now.ToString().Remove(16));
 				sw.WriteLine("-------------------------------");
 				sw.Write("\r\n");
-				sw.Write(mylog);
+				sw.Write(this.ELog.Text);
 				sw.Close();
 			}
 		}
@@ -2524,9 +2510,7 @@ namespace TFTP_Server
 					string packsize= get_element("PackageSize");
 					string mode = "octet";
 
-					IPEndPoint ip = new IPEndPoint(this.valid_ip(remoteip) ? IPAddress.Parse(remoteip) : IPAddress.None,this.valid_port(remoteport) ? Convert.ToInt32(remoteport) : 0);
-
-					EndPoint id = ip;
+					EndPoint id = new IPEndPoint(this.valid_ip(remoteip) ? IPAddress.Parse(remoteip) : IPAddress.None,this.valid_port(remoteport) ? Convert.ToInt32(remoteport) : 0);
 
 					this.canceled=false;
 					if (!this.search_active_connection(id))
@@ -2571,14 +2555,10 @@ namespace TFTP_Server
 								Directory.CreateDirectory(localpath);
 							}
 
-							byte[] filename = new byte[remotefile.Length];
-							filename = System.Text.Encoding.Default.GetBytes(remotefile);
-							byte[] modebyte = new byte[mode.Length];
-							modebyte = System.Text.Encoding.Default.GetBytes(mode);
-							byte[] optestab = new byte["blksize".Length];
-							optestab = System.Text.Encoding.Default.GetBytes("blksize");
-							byte[] packsizebyte = new byte[packsize.Length];
-							packsizebyte = System.Text.Encoding.Default.GetBytes(packsize);
+							byte[] filename = System.Text.Encoding.Default.GetBytes(remotefile);
+							byte[] modebyte = System.Text.Encoding.Default.GetBytes(mode);
+							byte[] optestab = System.Text.Encoding.Default.GetBytes("blksize");
+							byte[] packsizebyte = System.Text.Encoding.Default.GetBytes(packsize);
 							byte[] package;
 
 							if (!packsize.Equals("512"))
