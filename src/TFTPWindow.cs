@@ -991,10 +991,10 @@ namespace TFTP_Server
 			bool oack_sent=false;
 			int i=2;
 
-			string pack8="";
-			string pack9="";
+			string file_name="";
+			string mode="";
 
-			string blck_val="";
+			string opt2_field="";
 			string val_field="";
 			string opt_field="";
 
@@ -1012,7 +1012,7 @@ namespace TFTP_Server
 			//File name
 			while (tmp_client.buffer[i]!=0x00)
 			{
-				pack8=pack8.Insert(pack8.Length,Encoding.ASCII.GetString(tmp_client.buffer, i, 1));
+				file_name=file_name.Insert(file_name.Length,Encoding.ASCII.GetString(tmp_client.buffer, i, 1));
 				i++;
 			}
 			i++;
@@ -1020,7 +1020,7 @@ namespace TFTP_Server
 			//Transfer mode
 			while (tmp_client.buffer[i]!=0x00)
 			{
-				pack9=pack9.Insert(pack9.Length,Encoding.ASCII.GetString(tmp_client.buffer, i, 1));
+				mode=mode.Insert(mode.Length,Encoding.ASCII.GetString(tmp_client.buffer, i, 1));
 				i++;
 			}
 			i++;
@@ -1046,14 +1046,14 @@ namespace TFTP_Server
 				//Second option name
 				while (tmp_client.buffer[i]!=0x00)
 				{
-					blck_val=blck_val.Insert(blck_val.Length,Encoding.ASCII.GetString(tmp_client.buffer,i,1));
+					opt2_field=opt2_field.Insert(opt2_field.Length,Encoding.ASCII.GetString(tmp_client.buffer,i,1));
 					i++;
 				}
 				i++;
 			}
 
 			//Gets the block size from the request package, if the package has one.
-			if (blck_val.Equals("blksize") || opt_field.Equals("blksize"))
+			if (opt2_field.Equals("blksize") || opt_field.Equals("blksize"))
 			{
 				while (tmp_client.buffer[i]!=0x00)
 				{
@@ -1070,8 +1070,7 @@ namespace TFTP_Server
 				}
 			}
 
-			tmp_client.rdfilename=pack8;
-			pack8="";
+			tmp_client.rdfilename=file_name;
 			if (!path_in_folder(this.get_element("TFTPDir"), tmp_client.rdfilename))
 			{
 				this.generateerror(2, tmp_client); //Access violation error
@@ -1234,46 +1233,46 @@ namespace TFTP_Server
 				this.timeout.Dispose();
 			this.oack_rec=true;
 			tmp_client.isclient=true;
-			string pack1="";
-			string pack2="";
-			string pack3="";
-			string pack4="";
+			string opt_field="";
+			string val_field="";
+			string opt2_field="";
+			string val2_field="";
 
 			int i=2;
 			this.AddtextLog("Connection established with "+tmp_client.tmpRemote.ToString());
 			while (i<tmp_client.buffer.Length && tmp_client.buffer[i] !=0x00)
 			{
-				pack1=pack1.Insert(pack1.Length, Encoding.ASCII.GetString(tmp_client.buffer, i, 1));
+				opt_field=opt_field.Insert(opt_field.Length, Encoding.ASCII.GetString(tmp_client.buffer, i, 1));
 				i++;
 
 			}
 			i++;
 			while (i<tmp_client.buffer.Length && tmp_client.buffer[i]!=0x00)
 			{
-				pack2=pack2.Insert(pack2.Length, Encoding.ASCII.GetString(tmp_client.buffer, i, 1));
+				val_field=val_field.Insert(val_field.Length, Encoding.ASCII.GetString(tmp_client.buffer, i, 1));
 				i++;
 			}
 			i++;
 			while (i<tmp_client.buffer.Length && tmp_client.buffer[i]!=0x00)
 			{
-				pack3=pack3.Insert(pack3.Length, Encoding.ASCII.GetString(tmp_client.buffer, i, 1));
+				opt2_field=opt2_field.Insert(opt2_field.Length, Encoding.ASCII.GetString(tmp_client.buffer, i, 1));
 				i++;
 			}
 			i++;
 			while (i<tmp_client.buffer.Length && tmp_client.buffer[i]!=0x00)
 			{
-				pack4=pack4.Insert(pack4.Length, Encoding.ASCII.GetString(tmp_client.buffer, i, 1));
+				val2_field=val2_field.Insert(val2_field.Length, Encoding.ASCII.GetString(tmp_client.buffer, i, 1));
 				i++;
 
 			}
 			i++;
-			if (pack1.Equals("blksize") && int.TryParse(pack2, out _))
+			if (opt_field.Equals("blksize") && int.TryParse(val_field, out _))
 			{
-				this.pack_size=Convert.ToInt32(pack2);
+				this.pack_size=Convert.ToInt32(val_field);
 			}
-			else if (pack3.Equals("blksize") && int.TryParse(pack4, out _))
+			else if (opt2_field.Equals("blksize") && int.TryParse(val2_field, out _))
 			{
-				this.pack_size=Convert.ToInt32(pack4);
+				this.pack_size=Convert.ToInt32(val2_field);
 			}
 			else
 			{
@@ -1291,16 +1290,15 @@ namespace TFTP_Server
 		public void writerq(client tmp_client)
 		{
 			int i=2;
-			string pack1="";
+			string file_name="";
 			while (tmp_client.buffer[i]!=0x00)
 			{
-				pack1=pack1.Insert(pack1.Length,Encoding.ASCII.GetString(tmp_client.buffer, i, 1));
+				file_name=file_name.Insert(file_name.Length,Encoding.ASCII.GetString(tmp_client.buffer, i, 1));
 				i++;
 			}
-			tmp_client.wrfilename=pack1;
+			tmp_client.wrfilename=file_name;
 
 
-			pack1="";
 			
 
 			if(File.Exists(this.get_element("TFTPDir")+tmp_client.wrfilename))
@@ -2557,7 +2555,7 @@ namespace TFTP_Server
 
 							byte[] filename = System.Text.Encoding.Default.GetBytes(remotefile);
 							byte[] modebyte = System.Text.Encoding.Default.GetBytes(mode);
-							byte[] optestab = System.Text.Encoding.Default.GetBytes("blksize");
+							byte[] blksizebyte = System.Text.Encoding.Default.GetBytes("blksize");
 							byte[] packsizebyte = System.Text.Encoding.Default.GetBytes(packsize);
 							byte[] package;
 
@@ -2595,7 +2593,7 @@ namespace TFTP_Server
 								//block size string
 								for (int i=0;i<"blksize".Length;i++)
 								{
-									package[pos] = optestab[i];
+									package[pos] = blksizebyte[i];
 									pos++;
 								}
 								pos++;
