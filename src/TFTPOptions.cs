@@ -192,7 +192,7 @@ public class TFTPOptions : System.Windows.Forms.Form
 		this.RBRectrans.TabIndex = 0;
 		this.RBRectrans.Text = "Receive && Transmit";
 		this.RBRectrans.UseVisualStyleBackColor = true;
-		this.RBRectrans.CheckedChanged += new System.EventHandler(this.RB512_CheckedChanged);
+		this.RBRectrans.CheckedChanged += new System.EventHandler(this.Options_Changed);
 		// 
 		// RBTrans
 		// 
@@ -203,7 +203,7 @@ public class TFTPOptions : System.Windows.Forms.Form
 		this.RBTrans.TabIndex = 0;
 		this.RBTrans.Text = "Transmit Only";
 		this.RBTrans.UseVisualStyleBackColor = true;
-		this.RBTrans.CheckedChanged += new System.EventHandler(this.RB512_CheckedChanged);
+		this.RBTrans.CheckedChanged += new System.EventHandler(this.Options_Changed);
 		// 
 		// RBRec
 		// 
@@ -214,7 +214,7 @@ public class TFTPOptions : System.Windows.Forms.Form
 		this.RBRec.TabIndex = 0;
 		this.RBRec.Text = "Receive Only";
 		this.RBRec.UseVisualStyleBackColor = true;
-		this.RBRec.CheckedChanged += new System.EventHandler(this.RB512_CheckedChanged);
+		this.RBRec.CheckedChanged += new System.EventHandler(this.Options_Changed);
 		// 
 		// button1
 		// 
@@ -294,7 +294,7 @@ public class TFTPOptions : System.Windows.Forms.Form
 		this.NWait.Size = new System.Drawing.Size(40, 20);
 		this.NWait.TabIndex = 5;
 		this.NWait.Value = new decimal(new int[] {1, 0, 0, 0});
-		this.NWait.ValueChanged += new System.EventHandler(this.RB512_CheckedChanged);
+		this.NWait.ValueChanged += new System.EventHandler(this.Options_Changed);
 		// 
 		// label3
 		// 
@@ -325,7 +325,7 @@ public class TFTPOptions : System.Windows.Forms.Form
 		this.NCon.Size = new System.Drawing.Size(40, 20);
 		this.NCon.TabIndex = 1;
 		this.NCon.Value = new decimal(new int[] {1, 0, 0, 0});
-		this.NCon.ValueChanged += new System.EventHandler(this.RB512_CheckedChanged);
+		this.NCon.ValueChanged += new System.EventHandler(this.Options_Changed);
 		// 
 		// label1
 		// 
@@ -369,7 +369,7 @@ public class TFTPOptions : System.Windows.Forms.Form
 		this.CBNpackages.TabIndex = 0;
 		this.CBNpackages.Text = "Exceed max packages limit on TFTP protocol";
 		this.CBNpackages.UseVisualStyleBackColor = true;
-		this.CBNpackages.CheckedChanged += new System.EventHandler(this.RB512_CheckedChanged);
+		this.CBNpackages.CheckedChanged += new System.EventHandler(this.Options_Changed);
 		// 
 		// CBPNeg
 		// 
@@ -380,7 +380,7 @@ public class TFTPOptions : System.Windows.Forms.Form
 		this.CBPNeg.TabIndex = 0;
 		this.CBPNeg.Text = "Allow package size negotiation";
 		this.CBPNeg.UseVisualStyleBackColor = true;
-		this.CBPNeg.CheckedChanged += new System.EventHandler(this.RB512_CheckedChanged);
+		this.CBPNeg.CheckedChanged += new System.EventHandler(this.Options_Changed);
 		// 
 		// GBExported
 		// 
@@ -442,7 +442,7 @@ public class TFTPOptions : System.Windows.Forms.Form
 		this.EDir.ReadOnly = true;
 		this.EDir.Size = new System.Drawing.Size(237, 20);
 		this.EDir.TabIndex = 0;
-		this.EDir.TextChanged += new System.EventHandler(this.RB512_CheckedChanged);
+		this.EDir.TextChanged += new System.EventHandler(this.Options_Changed);
 		// 
 		// BBrowse
 		// 
@@ -1067,10 +1067,11 @@ public class TFTPOptions : System.Windows.Forms.Form
 	}
 	
 	/// <summary>
-	/// Shared handler for every option control, so any edit marks the dialog as changed. Receive
-	/// mode is the client, transmit mode the server.
+	/// Shared handler for the traffic, connection, server option and exported folder controls, so
+	/// an edit of one of them marks the dialog as changed. Receive mode is the client, transmit
+	/// mode the server.
 	/// </summary>
-	void RB512_CheckedChanged(object sender, System.EventArgs e)
+	void Options_Changed(object sender, System.EventArgs e)
 	{
 		
 		if(RBRec.Checked)
@@ -1155,54 +1156,54 @@ public class TFTPOptions : System.Windows.Forms.Form
 	/// </summary>
 	public bool all_is_ok()
 	{
-		bool q = true;
+		bool valid = true;
 		string errormsg = "";
 		
 		if(EDir2.Text.Equals(""))
 			{
-				q = false;
+				valid = false;
 				errormsg = "You must specify the Log Save directory.";
 				
 			}
 		else
 			if(!EDir2.Text.Contains(":\\"))
 			{
-				q = false;
+				valid = false;
 				errormsg = "Log Save directory is not valid.";
 			}
 		else
 			if(!Directory.Exists(EDir2.Text))
 			{
-				q = false;
+				valid = false;
 				errormsg = "Log Save directory doesn't exist.";
 			}
 		else
 			if(EDir.Text.Equals(""))
 			{
-				q = false;
+				valid = false;
 				errormsg = "You must specify the TFTP Exported directory.";
 				
 			}
 		else
 			if(!EDir.Text.Contains(":\\"))
 			{
-				q = false;
+				valid = false;
 				errormsg = "TFTP Exported directory is not valid.";
 			}
 		else
 			if(!Directory.Exists(EDir.Text))
 			{
-				q = false;
+				valid = false;
 				errormsg = "TFTP Exported directory doesn't exist.";
 			}
 
 			
-		if(!q)
+		if(!valid)
 		{
 			MessageBox.Show(errormsg,"Configuration Error",MessageBoxButtons.OK,MessageBoxIcon.Hand);
 		}
 		
-		return q;
+		return valid;
 	}
 	
 	/// <summary>
