@@ -76,9 +76,9 @@ namespace TFTP_Server
             if (!twindow.clearpressed && alive && tableind != -1)
             {
                 Object[] obj = new Object[3];
+                served = (pack_ind * pack_size).ToString() + " bytes";
                 if (!isclient)
                 {
-                    served = (pack_ind * pack_size).ToString() + " bytes";
                     // Percent is the bytes counted so far (pack_ind times pack_size) over size,
                     // with the 100L factor forcing the product into long arithmetic. For example,
                     // 40 packets of 512 bytes against a 40960-byte file gives 20480 * 100 / 40960
@@ -89,7 +89,6 @@ namespace TFTP_Server
                 {
                     // As a client the total size is not tracked, so only the byte count is shown
                     // and the percent stays "???".
-                    served = (pack_ind * pack_size).ToString() + " bytes";
                     percent = "???";
                 }
                 obj[0] = tmpRemote;

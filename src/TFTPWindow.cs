@@ -1266,13 +1266,13 @@ namespace TFTP_Server
 
 			}
 			i++;
-			if (opt_field.Equals("blksize") && int.TryParse(val_field, out _))
+			if (opt_field.Equals("blksize") && int.TryParse(val_field, out int blksize))
 			{
-				this.pack_size=Convert.ToInt32(val_field);
+				this.pack_size=blksize;
 			}
-			else if (opt2_field.Equals("blksize") && int.TryParse(val2_field, out _))
+			else if (opt2_field.Equals("blksize") && int.TryParse(val2_field, out blksize))
 			{
-				this.pack_size=Convert.ToInt32(val2_field);
+				this.pack_size=blksize;
 			}
 			else
 			{
